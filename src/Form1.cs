@@ -18,7 +18,7 @@ using System.Management;
 
 namespace LiveBoard
 {
-    public class Form1 : Form
+    public class Form1 : Form, IMessageFilter
     {
         System.Threading.Mutex objMutex; //二重起動チェック
 
@@ -129,6 +129,7 @@ namespace LiveBoard
 
             // 二重起動チェック
             objMutex = new System.Threading.Mutex(false, "Contoso LiveBoard");
+            Application.AddMessageFilter(this);
             // WaitOne(0) returns at once. False means another instance holds the named mutex, and
             // this instance closes before it is shown.
             if (objMutex.WaitOne(0, false) == false)
@@ -248,6 +249,7 @@ namespace LiveBoard
                 }
             }
             StopWatcher();
+            Application.RemoveMessageFilter(this);
 
             // The preview timer is stopped before the camera is disposed, so no tick reads from a
             // released device.
@@ -1243,7 +1245,7 @@ namespace LiveBoard
                         // FormatException for any other name, and JPEG saving uses the same names
                         // for file names.
                         DateTime dt = System.DateTime.ParseExact(source.Name, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
-                        XFont font = new XFont("Arial", 10, XFontStyle.Regular);
+                        XFont font = new XFont("Arial", 10, XFontStyleEx.Regular);
                         var result = font.GetHeight();
                         // The caption is drawn in the 20 pt band above the image, starting at the
                         // image's left edge, and uses the current culture's date format.
@@ -1479,6 +1481,20 @@ namespace LiveBoard
             }
         }
 
+        /// <summary>
+        /// Mono hands the wheel to the focused control rather than to the one under the pointer,
+        /// so a wheel over the enlarged box is passed to PB_MouseWheel here.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_MOUSEWHEEL = 0x020A;
+            if (m.Msg != WM_MOUSEWHEEL || FullScreenPictureBox == null) return false;
+            Point pt = FullScreenPictureBox.PointToClient(Cursor.Position);
+            if (!FullScreenPictureBox.ClientRectangle.Contains(pt)) return false;
+            PB_MouseWheel(FullScreenPictureBox, new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, (short)((long)m.WParam >> 16)));
+            return true;
+        }
+
         //拡大モード時のイベント
         private void PB_MouseWheel(object sender, MouseEventArgs e)
         {
@@ -1574,6 +1590,11 @@ namespace LiveBoard
         private System.Windows.Forms.Timer timer3;
         private System.Windows.Forms.Timer timer4ParallelBtn;
         public System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
+        private System.Windows.Forms.ToolStripMenuItem CalibrationToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem SaveToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem deleteToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem cameraSettingToolStripMenuItem;
 
         protected override void Dispose(bool disposing)
         {
@@ -1603,7 +1624,13 @@ namespace LiveBoard
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.timer3 = new System.Windows.Forms.Timer(this.components);
             this.timer4ParallelBtn = new System.Windows.Forms.Timer(this.components);
+            this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.CalibrationToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.SaveToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.deleteToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.cameraSettingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.panel2.SuspendLayout();
+            this.contextMenuStrip1.SuspendLayout();
             this.SuspendLayout();
             // 
             // timer1
@@ -1794,6 +1821,41 @@ namespace LiveBoard
             this.timer4ParallelBtn.Interval = 1000;
             this.timer4ParallelBtn.Tick += new System.EventHandler(this.timer4ParallelBtn_Tick);
             // 
+            // contextMenuStrip1
+            // 
+            this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.CalibrationToolStripMenuItem,
+            this.SaveToolStripMenuItem,
+            this.deleteToolStripMenuItem,
+            this.cameraSettingToolStripMenuItem});
+            this.contextMenuStrip1.Name = "contextMenuStrip1";
+            this.contextMenuStrip1.Closing += new ToolStripDropDownClosingEventHandler(this.contextMenuStrip1_Closing);
+            this.contextMenuStrip1.Opening += new CancelEventHandler(this.contextMenuStrip1_Opening);
+            // 
+            // CalibrationToolStripMenuItem
+            // 
+            this.CalibrationToolStripMenuItem.Name = "CalibrationToolStripMenuItem";
+            resources.ApplyResources(this.CalibrationToolStripMenuItem, "CalibrationToolStripMenuItem");
+            this.CalibrationToolStripMenuItem.Click += new System.EventHandler(this.CalibrationToolStripMenuItem_Click);
+            // 
+            // SaveToolStripMenuItem
+            // 
+            this.SaveToolStripMenuItem.Name = "SaveToolStripMenuItem";
+            resources.ApplyResources(this.SaveToolStripMenuItem, "SaveToolStripMenuItem");
+            this.SaveToolStripMenuItem.Click += new System.EventHandler(this.SaveToolStripMenuItem_Click);
+            // 
+            // deleteToolStripMenuItem
+            // 
+            this.deleteToolStripMenuItem.Name = "deleteToolStripMenuItem";
+            resources.ApplyResources(this.deleteToolStripMenuItem, "deleteToolStripMenuItem");
+            this.deleteToolStripMenuItem.Click += new System.EventHandler(this.deleteToolStripMenuItem_Click);
+            // 
+            // cameraSettingToolStripMenuItem
+            // 
+            this.cameraSettingToolStripMenuItem.Name = "cameraSettingToolStripMenuItem";
+            resources.ApplyResources(this.cameraSettingToolStripMenuItem, "cameraSettingToolStripMenuItem");
+            this.cameraSettingToolStripMenuItem.Click += new System.EventHandler(this.cameraSettingToolStripMenuItem_Click);
+            // 
             // Form1
             // 
             resources.ApplyResources(this, "$this");
@@ -1808,6 +1870,7 @@ namespace LiveBoard
             this.SizeChanged += new System.EventHandler(this.panel1_SizeChanged);
             this.Move += new System.EventHandler(this.Form1_Move);
             this.panel2.ResumeLayout(false);
+            this.contextMenuStrip1.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
@@ -2148,6 +2211,7 @@ namespace LiveBoard
             }
 
             panel1.Controls.Add(myPictBox);
+            myPictBox.ContextMenuStrip = contextMenuStrip1;
             myPictBox.MouseWheel += new MouseEventHandler(PB_MouseWheel);
             myPictBox.a_pictureBox.MouseMove += new MouseEventHandler(PB_MouseMove);
             myPictBox.a_pictureBox.MouseDown += new MouseEventHandler(PB_MouseDown);
