@@ -994,7 +994,7 @@ namespace LiveBoard
             MyPictureBox[] pblist = new MyPictureBox[MAX_MYPICTUREBOX_NUM];
             // Files go into a per-day subfolder. Example: saveFolderPath "C:\Pages" gives
             // "C:\Pages\" followed by an 8-digit date.
-            string saveFolder = saveFolderPath + "\\" + DateTime.Now.ToString("yyyyMMdd");
+            string saveFolder = Path.Combine(saveFolderPath, DateTime.Now.ToString("yyyyMMdd"));
             if (!System.IO.Directory.Exists(saveFolder))
             {
                 //指定のフォルダがなければ作って保存する
@@ -1053,7 +1053,7 @@ namespace LiveBoard
                                     // The live frame gets a file name from the current second. Its
                                     // box name is set to the same stamp, so a later PDF caption
                                     // can parse it.
-                                    saveFilePath = saveFolder + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                                    saveFilePath = Path.Combine(saveFolder, DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
                                     pictBox.Name = DateTime.Now.ToString("yyyyMMddHHmmss");
                                     //保存後ライブ表示をパラレルに追加する
                                     if (pbSave)
@@ -1068,7 +1068,7 @@ namespace LiveBoard
                                 }
                                 else
                                 {
-                                    saveFilePath = saveFolder + "\\" + pictBox.Name + ".jpg";
+                                    saveFilePath = Path.Combine(saveFolder, pictBox.Name + ".jpg");
                                 }
                                 try
                                 {

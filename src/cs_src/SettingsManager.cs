@@ -30,7 +30,7 @@ namespace LiveBoard.cs_src
     {
         #region About save setting
         public string IMAGE_FORMAT { get; set; } = "JPG";
-        public string SAVEFOLDER_PATH { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "\\LIVE Whiteboard";
+        public string SAVEFOLDER_PATH { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "LIVE Whiteboard");
         #endregion
     }
 
