@@ -183,6 +183,14 @@ namespace LiveBoard.Tests
             return seen;
         }
 
+        /// <summary>Sends the context-menu message of a right-click inside the control.</summary>
+        public static void RightClick(Control control)
+        {
+            Point at = control.PointToScreen(new Point(10, 10));
+            object[] args = { Message.Create(control.Handle, 0x007B, control.Handle, (IntPtr)(at.Y << 16 | at.X)) };
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, args);
+        }
+
         public static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
