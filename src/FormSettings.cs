@@ -69,16 +69,16 @@ namespace LiveBoard
             // 
             // rb_Jpg
             // 
-            this.rb_Jpg.AutoSize = true;
             this.rb_Jpg.Location = new Point(110, 14);
             this.rb_Jpg.Name = "rb_Jpg";
+            this.rb_Jpg.Size = new Size(70, 20);
             this.rb_Jpg.Text = "JPG";
             // 
             // rb_Pdf
             // 
-            this.rb_Pdf.AutoSize = true;
-            this.rb_Pdf.Location = new Point(180, 14);
+            this.rb_Pdf.Location = new Point(190, 14);
             this.rb_Pdf.Name = "rb_Pdf";
+            this.rb_Pdf.Size = new Size(70, 20);
             this.rb_Pdf.Text = "PDF";
             // 
             // label_Folder

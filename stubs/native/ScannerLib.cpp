@@ -131,6 +131,4 @@ API void plusAdjustDitectedPoints(unsigned char *src, unsigned char *dst, int h,
     } else {
         cv::warpPerspective(s, d, c_M, d.size(), cv::INTER_LINEAR);
     }
-    if (d.data != dst)   /* OpenCV reallocated: copy back into the caller's bitmap */
-        d.copyTo(cv::Mat(c_h, c_w, CV_8UC3, dst, stride(c_w)));
 }
