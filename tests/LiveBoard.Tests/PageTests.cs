@@ -15,11 +15,6 @@ namespace LiveBoard.Tests
     /// <summary>Pages: adding, selecting, deleting and saving them.</summary>
     public class PageTests
     {
-        static MyPictureBox AddPage(Form1 form)
-        {
-            return (MyPictureBox)Ui.Call(form, "addPictBox", false, Ui.Boxes(form)[0].Image);
-        }
-
         static string Dated(string folder)
         {
             return Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd"));
@@ -44,7 +39,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                for (int i = 0; i < 9; i++) AddPage(form);
+                for (int i = 0; i < 9; i++) Ui.AddPage(form);
                 var seen = Ui.Answer("OK");
                 Ui.Click(form, "btn_Parallel");
                 Assert.Equal(Resources.Warning_Title + "|" + Resources.Warning_ParallelNumMax, seen.Single());
@@ -57,7 +52,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                PictureBox picture = AddPage(form).a_pictureBox;
+                PictureBox picture = Ui.AddPage(form).a_pictureBox;
                 Action<MouseButtons> click = button => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(picture, new object[] { new MouseEventArgs(button, 1, 5, 5, 0) });
                 click(MouseButtons.Left);
@@ -74,7 +69,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox first = AddPage(form), second = AddPage(form), third = AddPage(form);
+                MyPictureBox first = Ui.AddPage(form), second = Ui.AddPage(form), third = Ui.AddPage(form);
                 first.isSaved = true;
                 first.isSelected = second.isSelected = Ui.Boxes(form)[0].isSelected = true;
                 var seen = Ui.Answer("Cancel");
@@ -98,7 +93,7 @@ namespace LiveBoard.Tests
                 Ui.Click(form, "btn_Save");
                 Assert.Equal(Resources.Warning_Title + "|" + Resources.Warning_SelectImg, seen.Single());
 
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 Ui.Wait(1100);
                 page.isSelected = Ui.Boxes(form)[0].isSelected = true;
                 Ui.Click(form, "btn_Save");
@@ -120,7 +115,7 @@ namespace LiveBoard.Tests
             {
                 Form1.imgFileFormat = "PDF";
                 Form1.saveFolderPath = Path.Combine(Ui.Dir, "pdf");
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 page.isSelected = true;
                 Ui.Click(form, "btn_Save");
                 string single = Path.Combine(Dated(Form1.saveFolderPath), page.Name + ".pdf");

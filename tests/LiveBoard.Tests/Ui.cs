@@ -154,6 +154,12 @@ namespace LiveBoard.Tests
                 .Where(b => Get<Button>(form, b).Enabled).ToArray();
         }
 
+        /// <summary>Adds a snapshot of the live box as Form1's own addPictBox does.</summary>
+        public static MyPictureBox AddPage(Form1 form)
+        {
+            return (MyPictureBox)Call(form, "addPictBox", false, Boxes(form)[0].Image);
+        }
+
         /// <summary>The live box first, then the snapshots in panel order.</summary>
         public static List<MyPictureBox> Boxes(Form1 form)
         {

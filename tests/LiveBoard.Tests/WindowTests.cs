@@ -13,17 +13,12 @@ namespace LiveBoard.Tests
     /// <summary>The enlarged view, the context menu, the settings, panorama, the menu bar and closing.</summary>
     public class WindowTests
     {
-        static MyPictureBox AddPage(Form1 form)
-        {
-            return (MyPictureBox)Ui.Call(form, "addPictBox", false, Ui.Boxes(form)[0].Image);
-        }
-
         [Fact]
         public void ViewEnlargesTheSelectedPageAndZoomsFromTheDialog()
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 page.isSelected = true;
                 Ui.Click(form, "btn_Viewex");
                 var zoom = Ui.Get<FormZoomCtrl>(form, "ZoomDlg");
@@ -51,7 +46,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 var seen = Ui.Answer("OK");
                 Ui.Click(form, "btn_Viewex");
                 page.isSelected = Ui.Boxes(form)[0].isSelected = true;
@@ -84,7 +79,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 ContextMenuStrip menu = Menu(form, Ui.Boxes(form)[0]);
                 Assert.Equal(new[] { "CalibrationToolStripMenuItem", "SaveToolStripMenuItem", "cameraSettingToolStripMenuItem" }, EnabledItems(menu));
                 menu.Close();
@@ -101,7 +96,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox page = AddPage(form);
+                MyPictureBox page = Ui.AddPage(form);
                 Menu(form, page).Items["deleteToolStripMenuItem"].PerformClick();
                 Assert.Single(Ui.Boxes(form));
                 ToolStripItem delete = Menu(form, Ui.Boxes(form)[0]).Items["deleteToolStripMenuItem"];
@@ -213,7 +208,7 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox live = Ui.Boxes(form)[0], page = AddPage(form);
+                MyPictureBox live = Ui.Boxes(form)[0], page = Ui.AddPage(form);
                 Bitmap straightened = live.Image;
                 Ui.Click(form, "btn_Panorama");
                 Assert.Equal(new[] { "btn_Panorama", "btn_Setting" }, Ui.Enabled(form));
@@ -254,7 +249,7 @@ namespace LiveBoard.Tests
                 Form1 form = Ui.Start();
                 try
                 {
-                    AddPage(form);
+                    Ui.AddPage(form);
                     var seen = Ui.Answer("Cancel");
                     form.Close();
                     Assert.Equal(Resources.Warning_Title + "|" + Resources.Warning_AppClose, seen.Single());
