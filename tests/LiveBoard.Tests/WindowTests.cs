@@ -33,6 +33,11 @@ namespace LiveBoard.Tests
                 ((Button)zoom.Controls["btn_ZoomOut"]).PerformClick();
                 Assert.Equal(fit, page.Size);
 
+                Cursor.Position = page.PointToScreen(new Point(page.Width / 2, page.Height / 2));
+                var wheel = Message.Create(form.Handle, 0x020A, (IntPtr)(120 << 16), IntPtr.Zero);
+                Assert.True(form.PreFilterMessage(ref wheel));
+                Assert.True(page.Width > form.panel1.Width || page.Height > form.panel1.Height);
+
                 Ui.Click(form, "btn_Viewex");
                 Assert.True(zoom.IsDisposed);
                 Assert.Null(form.FullScreenPictureBox);
