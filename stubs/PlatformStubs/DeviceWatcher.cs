@@ -26,6 +26,11 @@ namespace Windows.Devices.Enumeration
             string frame = Environment.GetEnvironmentVariable("CAMDRV_FRAME");
             return !string.IsNullOrEmpty(frame) && File.Exists(frame);
         }
+
+        internal static string CameraDeviceId()
+        {
+            return Environment.GetEnvironmentVariable("CAMDRV_DEVICE_ID") ?? "";
+        }
     }
 
     public class DeviceInformationUpdate
@@ -61,8 +66,7 @@ namespace Windows.Devices.Enumeration
                     if (running && now != attached)
                     {
                         attached = now;
-                        string id = Environment.GetEnvironmentVariable("CAMDRV_DEVICE_ID") ?? "";
-                        Updated?.Invoke(this, new DeviceInformationUpdate { Id = id });
+                        Updated?.Invoke(this, new DeviceInformationUpdate { Id = DeviceInformation.CameraDeviceId() });
                     }
                 }
             });

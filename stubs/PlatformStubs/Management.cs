@@ -42,7 +42,7 @@ namespace System.Management
             {
                 found.Add(new ManagementObject(new Dictionary<string, object>
                 {
-                    { "DeviceID", Environment.GetEnvironmentVariable("CAMDRV_DEVICE_ID") ?? "" },
+                    { "DeviceID", DeviceInformation.CameraDeviceId() },
                     { "DeviceClass", "Camera" },
                     { "PDO", "\\Device\\CAMDRV0" },
                 }));

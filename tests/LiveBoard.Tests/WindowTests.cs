@@ -137,10 +137,14 @@ namespace LiveBoard.Tests
             });
         }
 
+        static string UserSettingsPath()
+        {
+            return (string)typeof(SettingManager).GetField("User_SettingFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
         static string UserSettingsFile()
         {
-            string path = (string)typeof(SettingManager).GetField("User_SettingFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return File.ReadAllText(path);
+            return File.ReadAllText(UserSettingsPath());
         }
 
         static void ChooseInSettings(string button, string format, string folder)
@@ -198,8 +202,7 @@ namespace LiveBoard.Tests
                 Assert.Equal("/tmp/elsewhere", SettingManager.getStringValue("SAVEFOLDER_PATH", "", 1));
 
                 File.WriteAllText(calibration, "<AppSettings><POINT_TL_X>oops");
-                string user = (string)typeof(SettingManager).GetField("User_SettingFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                File.WriteAllText(user, "not xml");
+                File.WriteAllText(UserSettingsPath(), "not xml");
                 restart();
                 Assert.Equal(new AppSettings().POINT_TL_X, SettingManager.getIntValue("POINT_TL_X", 0, 0));
                 Assert.Equal("JPG", SettingManager.getStringValue("IMAGE_FORMAT", "", 1));
