@@ -262,7 +262,7 @@ namespace LiveBoard
 
         private void panel1_SizeChanged(object sender, EventArgs e)
         {
-            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - MAX_MYPICTUREBOX_NUM, this.Location.Y + this.Height - ZoomDlg.Height - PANORAMAMODE_FPS);
+            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - PANORAMAMODE_FPS);
 
             renewPicBoxSize();
         }
@@ -871,7 +871,9 @@ namespace LiveBoard
             isFullScreenMode = false;
             if (FullScreenPictureBox != null)
             {
+                Cursor panCursor = FullScreenPictureBox.Cursor;
                 FullScreenPictureBox.Cursor = Cursors.Default;
+                panCursor.Dispose();
                 FullScreenPictureBox.Visible = false;
                 if (FullScreenPictureBox.isSaved)
                 {
@@ -2229,6 +2231,8 @@ namespace LiveBoard
         private void deletePictBox(MyPictureBox p)
         {
             panel1.Controls.Remove(p);
+            p.Image = null;
+            p.Dispose();
         }
 
         /// <summary>
@@ -2251,7 +2255,8 @@ namespace LiveBoard
 
         /// <summary>
         /// On a snapshot, calibration and camera settings are disabled. On the live box, delete is
-        /// disabled. The right-clicked box is marked selected while the menu is open.
+        /// disabled, and calibration too in panorama mode, whose frames have the panorama
+        /// resolution. The right-clicked box is marked selected while the menu is open.
         /// </summary>
         private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
         {
@@ -2284,6 +2289,10 @@ namespace LiveBoard
                         if (control.Name == "deleteToolStripMenuItem")
                         {
                             control.Enabled = false;
+                        }
+                        else if (control.Name == "CalibrationToolStripMenuItem")
+                        {
+                            control.Enabled = !isPanoramaMode;
                         }
                         else
                         {

@@ -206,6 +206,8 @@ namespace LiveBoard.cs_src
                 g.DrawLine(prGridPen, (1 + pen_width / 2), mpb_label_height, (1 + pen_width / 2), bottom - 1);
                 g.DrawLine(prGridPen, (right - (1 + pen_width / 2)), mpb_label_height, (right - (1 + pen_width / 2)), bottom - 1);
                 g.DrawLine(prGridPen, 1, (bottom - (1 + pen_width / 2)), (right - 1), (bottom - (1 + pen_width / 2)) );
+                g.Dispose();
+                prGridPen.Dispose();
             }
         }
 

@@ -224,6 +224,9 @@ namespace LiveBoard.Tests
                 Assert.False(page.Visible);
                 Assert.Equal(new Size(1280, 960), live.Image.Size);
                 Assert.True(Ui.Pump(() => Ui.Lum(live.Image, 0.5, 0.5) > 200 && Ui.Lum(live.Image, 0.02, 0.98) < 80));
+                ContextMenuStrip menu = Menu(form, live);
+                Assert.Equal(new[] { "SaveToolStripMenuItem", "cameraSettingToolStripMenuItem" }, EnabledItems(menu));
+                menu.Close();
 
                 Ui.Click(form, "btn_Panorama");
                 Assert.False(Form1.isPanoramaMode);
