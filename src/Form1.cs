@@ -327,6 +327,8 @@ namespace LiveBoard
             if (picBox != null && !picBox.isMainCamera)
             {
                 deletePictBox(picBox);
+                RenumberingPages();
+                renewPicBoxSize();
             }
         }
 

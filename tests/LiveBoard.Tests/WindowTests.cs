@@ -101,13 +101,14 @@ namespace LiveBoard.Tests
         {
             Ui.WithForm(true, form =>
             {
-                MyPictureBox page = Ui.AddPage(form);
+                MyPictureBox page = Ui.AddPage(form), last = Ui.AddPage(form);
                 Menu(form, page).Items["deleteToolStripMenuItem"].PerformClick();
-                Assert.Single(Ui.Boxes(form));
+                Assert.Equal(new[] { Ui.Boxes(form)[0], last }, Ui.Boxes(form));
+                Assert.Equal(Resources.String_Page + " 1", last.labelPicBox.Text);
                 ToolStripItem delete = Menu(form, Ui.Boxes(form)[0]).Items["deleteToolStripMenuItem"];
                 delete.Enabled = true;
                 delete.PerformClick();
-                Assert.True(Ui.Boxes(form).Single().isMainCamera);
+                Assert.Equal(new[] { true, false }, Ui.Boxes(form).Select(b => b.isMainCamera));
             });
         }
 
