@@ -15,11 +15,6 @@ namespace LiveBoard.Tests
     /// <summary>Pages: adding, selecting, deleting and saving them.</summary>
     public class PageTests
     {
-        static string Dated(string folder)
-        {
-            return Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd"));
-        }
-
         [Fact]
         public void ParallelAddsNumberedPagesOneSecondApart()
         {
@@ -53,8 +48,7 @@ namespace LiveBoard.Tests
             Ui.WithForm(true, form =>
             {
                 PictureBox picture = Ui.AddPage(form).a_pictureBox;
-                Action<MouseButtons> click = button => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(picture, new object[] { new MouseEventArgs(button, 1, 5, 5, 0) });
+                Action<MouseButtons> click = button => Ui.Call(picture, "OnClick", new MouseEventArgs(button, 1, 5, 5, 0));
                 click(MouseButtons.Left);
                 Assert.True(Ui.Boxes(form)[1].isSelected);
                 click(MouseButtons.Right);
@@ -97,9 +91,9 @@ namespace LiveBoard.Tests
                 Ui.Wait(1100);
                 page.isSelected = Ui.Boxes(form)[0].isSelected = true;
                 Ui.Click(form, "btn_Save");
-                string[] files = Directory.GetFiles(Dated(Form1.saveFolderPath), "*.jpg");
+                string[] files = Directory.GetFiles(Ui.Dated(Form1.saveFolderPath), "*.jpg");
                 Assert.Equal(2, files.Length);
-                Assert.Contains(Path.Combine(Dated(Form1.saveFolderPath), page.Name + ".jpg"), files);
+                Assert.Contains(Path.Combine(Ui.Dated(Form1.saveFolderPath), page.Name + ".jpg"), files);
                 foreach (string file in files)
                     using (var image = Image.FromFile(file)) Assert.Equal(ImageFormat.Jpeg, image.RawFormat);
                 Assert.Equal(3, Ui.Boxes(form).Count);
@@ -118,7 +112,7 @@ namespace LiveBoard.Tests
                 MyPictureBox page = Ui.AddPage(form);
                 page.isSelected = true;
                 Ui.Click(form, "btn_Save");
-                string single = Path.Combine(Dated(Form1.saveFolderPath), page.Name + ".pdf");
+                string single = Path.Combine(Ui.Dated(Form1.saveFolderPath), page.Name + ".pdf");
                 Assert.Equal(1, PdfReader.Open(single, PdfDocumentOpenMode.Import).PageCount);
 
                 Ui.DrawFrame(false);
@@ -126,7 +120,7 @@ namespace LiveBoard.Tests
                 Assert.InRange(Ui.Lum(Ui.Boxes(form)[0].Image, 0.5, 0.5), 0, 79);
                 Ui.Boxes(form)[0].isSelected = page.isSelected = true;
                 Ui.Click(form, "btn_Save");
-                string both = Directory.GetFiles(Dated(Form1.saveFolderPath), "*.pdf").Single(f => f != single);
+                string both = Directory.GetFiles(Ui.Dated(Form1.saveFolderPath), "*.pdf").Single(f => f != single);
                 PdfDocument pdf = PdfReader.Open(both, PdfDocumentOpenMode.Import);
                 Assert.Equal(2, pdf.PageCount);
                 Assert.All(pdf.Pages.Cast<PdfPage>(), p => Assert.Equal(842, (int)Math.Round(p.Height.Point)));

@@ -99,6 +99,12 @@ namespace LiveBoard.Tests
             Form1.isPanoramaMode = Form1.isFullScreenMode = Form1.bMenuHide = false;
         }
 
+        /// <summary>The per-day subfolder that a save writes into.</summary>
+        public static string Dated(string folder)
+        {
+            return Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd"));
+        }
+
         public static bool Pump(Func<bool> until, int ms = 5000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
@@ -193,8 +199,7 @@ namespace LiveBoard.Tests
         public static void RightClick(Control control)
         {
             Point at = control.PointToScreen(new Point(10, 10));
-            object[] args = { Message.Create(control.Handle, 0x007B, control.Handle, (IntPtr)(at.Y << 16 | at.X)) };
-            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, args);
+            Call(control, "WndProc", Message.Create(control.Handle, 0x007B, control.Handle, (IntPtr)(at.Y << 16 | at.X)));
         }
 
         public static IEnumerable<Control> All(Control parent)

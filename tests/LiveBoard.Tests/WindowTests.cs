@@ -170,7 +170,7 @@ namespace LiveBoard.Tests
                 Assert.Contains("<SAVEFOLDER_PATH>" + folder + "</SAVEFOLDER_PATH>", UserSettingsFile());
                 Ui.Boxes(form)[0].isSelected = true;
                 Ui.Click(form, "btn_Save");
-                Assert.Single(Directory.GetFiles(Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd")), "*.pdf"));
+                Assert.Single(Directory.GetFiles(Ui.Dated(folder), "*.pdf"));
             });
         }
 
