@@ -228,7 +228,7 @@ namespace LiveBoard
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             //終了時確認(未保存のものがあるか)
-            Boolean notSaved = true;
+            Boolean allSaved = true;
 
             if (flgConected)
             {
@@ -236,10 +236,10 @@ namespace LiveBoard
                 {
                     if (pictBox != null)
                     {
-                        notSaved &= pictBox.isSaved;
+                        allSaved &= pictBox.isSaved;
                     }
                 }
-                if (!notSaved)
+                if (!allSaved)
                 {
                     if (MessageBox.Show(Resources.Warning_AppClose, Resources.Warning_Title, MessageBoxButtons.OKCancel, MessageBoxIcon.None) == DialogResult.Cancel)
                     {
@@ -262,7 +262,7 @@ namespace LiveBoard
 
         private void panel1_SizeChanged(object sender, EventArgs e)
         {
-            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - PANORAMAMODE_FPS);
+            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - 30);
 
             renewPicBoxSize();
         }
@@ -950,7 +950,7 @@ namespace LiveBoard
                 ZoomDlg.ShowInTaskbar = false;
                 ZoomDlg.Show(this);
                 // The dialog is placed after Show, since its size is used in the position.
-                ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - PANORAMAMODE_FPS);
+                ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - 30);
                 renewPicBoxSize();
             }
         }
@@ -958,7 +958,7 @@ namespace LiveBoard
         private void btn_Del_Click(object sender, EventArgs e)
         {
             MyPictureBox[] pblist = new MyPictureBox[MAX_MYPICTUREBOX_NUM];
-            Boolean notSaved = true;
+            Boolean allSaved = true;
             // The live box is excluded from deletion. The prompt appears only when a selected
             // snapshot is unsaved.
             int selectedPb = GetSelectedPb(ref pblist, MAX_MYPICTUREBOX_NUM, true);
@@ -968,10 +968,10 @@ namespace LiveBoard
                 {
                     if (pictBox != null)
                     {
-                        notSaved &= pictBox.isSaved;
+                        allSaved &= pictBox.isSaved;
                     }
                 }
-                if (!notSaved)
+                if (!allSaved)
                 {
                     DialogResult result = MessageBox.Show(Resources.Warning_Delete, Resources.Warning_Title, MessageBoxButtons.OKCancel, MessageBoxIcon.None);
                     btnReflesh = true;
@@ -1374,7 +1374,7 @@ namespace LiveBoard
         //親フォームと同期して動く
         private void Form1_Move(object sender, EventArgs e)
         {
-            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - PANORAMAMODE_FPS);
+            if (ZoomDlg != null) ZoomDlg.Location = new Point(this.Location.X + this.ClientSize.Width - ZoomDlg.Width - 20, this.Location.Y + this.Height - ZoomDlg.Height - 30);
         }
 
         //拡大モード時のマウスホイールイベント
@@ -1519,34 +1519,34 @@ namespace LiveBoard
             if (!isFullScreenMode) return;
             if (!_isDraging) return;
 
-            int size_w = 0;
-            int size_h = 0;
+            int pos_x = 0;
+            int pos_y = 0;
 
             // Only an axis where the box is larger than the panel can move, and it is clamped to
             // [panel − size, 0]. An axis that fits keeps its current position.
             if (panel1.Width < FullScreenPictureBox.Width)
             {
                 int max_x = panel1.Width - FullScreenPictureBox.Width;
-                size_w = FullScreenPictureBox.Location.X + e.X - _diffPoint.Value.X;
-                if (size_w >= 0) size_w = 0;
-                if (size_w <= max_x) size_w = max_x;
+                pos_x = FullScreenPictureBox.Location.X + e.X - _diffPoint.Value.X;
+                if (pos_x >= 0) pos_x = 0;
+                if (pos_x <= max_x) pos_x = max_x;
             }
             else
             {
-                size_w = FullScreenPictureBox.Location.X;
+                pos_x = FullScreenPictureBox.Location.X;
             }
             if (panel1.Height < FullScreenPictureBox.Height)
             {
                 int max_y = panel1.Height - FullScreenPictureBox.Height;
-                size_h = FullScreenPictureBox.Location.Y + e.Y - _diffPoint.Value.Y;
-                if (size_h >= 0) size_h = 0;
-                if (size_h <= max_y) size_h = max_y;
+                pos_y = FullScreenPictureBox.Location.Y + e.Y - _diffPoint.Value.Y;
+                if (pos_y >= 0) pos_y = 0;
+                if (pos_y <= max_y) pos_y = max_y;
             }
             else
             {
-                size_h = FullScreenPictureBox.Location.Y;
+                pos_y = FullScreenPictureBox.Location.Y;
             }
-            FullScreenPictureBox.Location = new Point(size_w, size_h);
+            FullScreenPictureBox.Location = new Point(pos_x, pos_y);
         }
 
         private void PB_MouseDown(object sender, MouseEventArgs e)
