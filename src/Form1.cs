@@ -407,7 +407,7 @@ namespace LiveBoard
         private void button_MouseEnter(object sender, EventArgs e)
         {
             var btn = (Button)sender;
-            string obj = btn.Name.ToString();
+            string obj = btn.Name;
             switch (obj)
             {
                 case "btn_Cal": //キャリブレーション
@@ -537,7 +537,7 @@ namespace LiveBoard
             // assumed to still be over the button.
             if (btnReflesh)
             {
-                obj = btn.Name.ToString();
+                obj = btn.Name;
                 switch (obj)
                 {
                     case "btn_Cal":
@@ -575,7 +575,7 @@ namespace LiveBoard
             }
             else
             {
-                obj = btn.Name.ToString();
+                obj = btn.Name;
                 switch (obj)
                 {
                     case "btn_Cal": //キャリブレーション
@@ -618,7 +618,7 @@ namespace LiveBoard
         private void button_EnabledChanged(object sender, EventArgs e)
         {
             var btn = (Button)sender;
-            string obj = btn.Name.ToString();
+            string obj = btn.Name;
             switch (obj)
             {
                 case "btn_Cal": //キャリブレーション
@@ -918,7 +918,7 @@ namespace LiveBoard
             {
                 int iSelectedPbNum = GetSelectedPb(ref pbList, MAX_MYPICTUREBOX_NUM, false);
                 // Only a selection of exactly one box passes. The live box may be that box.
-                if (iSelectedPbNum != 1 || iSelectedPbNum == 0)
+                if (iSelectedPbNum != 1)
                 {
                     MessageBox.Show(Resources.ToolTip_DisableViewex1, Resources.Warning_Title, MessageBoxButtons.OK, MessageBoxIcon.None);  //1枚だけ選択されていない時のメッセージ
                     btnReflesh = true;
@@ -1217,17 +1217,17 @@ namespace LiveBoard
                 {
                     int w, h, x, y;
                     int offset = 20;
-                    if (xi?.PointHeight > xi?.PointWidth)
+                    if (xi.PointHeight > xi.PointWidth)
                     {
-                        var aspect = xi?.PointWidth / xi?.PointHeight;
-                        h = (int)((page.Height - offset));
+                        var aspect = xi.PointWidth / xi.PointHeight;
+                        h = (int)(page.Height - offset);
                         w = (int)(h * aspect);
                         x = (int)((page.Width - w) / 2);
                         y = offset;
                     }
                     else
                     {
-                        var aspect = xi?.PointHeight / xi?.PointWidth;
+                        var aspect = xi.PointHeight / xi.PointWidth;
                         h = (int)(page.Width * aspect);
                         w = (int)(page.Width);
                         x = 0;
@@ -1250,7 +1250,6 @@ namespace LiveBoard
                         // for file names.
                         DateTime dt = System.DateTime.ParseExact(source.Name, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                         XFont font = new XFont("Arial", 10, XFontStyleEx.Regular);
-                        var result = font.GetHeight();
                         // The caption is drawn in the 20 pt band above the image, starting at the
                         // image's left edge, and uses the current culture's date format.
                         gfx.DrawString(dt.ToString(), font, XBrushes.Black, new XRect(x, 0, w, offset), XStringFormats.CenterLeft);
@@ -1431,8 +1430,8 @@ namespace LiveBoard
                 // The growth is split by the pointer's fraction across the box, so the point under
                 // the cursor stays roughly fixed. Example: 200 px of growth with the pointer at
                 // 25% of the width shifts the box 50 px left.
-                deltaX = (int)(deltaX * ((double)pt.X / (double)FullScreenPictureBox.Width));
-                deltaY = (int)(deltaY * ((double)pt.Y / (double)FullScreenPictureBox.Height));
+                deltaX = (int)(deltaX * ((double)pt.X / FullScreenPictureBox.Width));
+                deltaY = (int)(deltaY * ((double)pt.Y / FullScreenPictureBox.Height));
 
                 int pos_x = 0;
                 int pos_y = 0;
@@ -1506,7 +1505,7 @@ namespace LiveBoard
 
             // One wheel notch reports Delta 120, giving 1 + 120/1200 = 1.1 up or 0.9 down. Each
             // notch therefore moves CurrRatio by 0.1.
-            FullScreenPicBoxZoom((double)(1 + (double)e.Delta / 1200), e.Location);
+            FullScreenPicBoxZoom(1 + (double)e.Delta / 1200, e.Location);
         }
 
         /// <summary>
@@ -2114,8 +2113,8 @@ namespace LiveBoard
                 double? ratio = null;
                 if (FullScreenPictureBox.Image != null)
                 {
-                    var width = (double)FullScreenPictureBox.Image?.Width;
-                    var height = (double)FullScreenPictureBox.Image?.Height;
+                    var width = (double)FullScreenPictureBox.Image.Width;
+                    var height = (double)FullScreenPictureBox.Image.Height;
                     ratio = width / height;
                 }
                 // The 14 px label strip is taken from the height before fitting and added back
@@ -2153,8 +2152,8 @@ namespace LiveBoard
                     double? ratio = null;
                     if (pictBox.Image != null)
                     {
-                        var width = (double)pictBox.Image?.Width;
-                        var height = (double)pictBox.Image?.Height;
+                        var width = (double)pictBox.Image.Width;
+                        var height = (double)pictBox.Image.Height;
                         ratio = width / height;
                     }
 

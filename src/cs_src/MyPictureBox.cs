@@ -232,8 +232,8 @@ namespace LiveBoard.cs_src
                 this.labelNortice.Font = new Font(FontFamilyName, _label_font_height, System.Drawing.GraphicsUnit.Pixel);
                 // The label's parent is the inner picture box, so the panel's padding is
                 // subtracted to centre it in panel coordinates.
-                loc.X = (int)((this.Size.Width - size.Width) / 2) - this.Padding.Left;
-                loc.Y = (int)((this.Size.Height - size.Height) / 2) - this.Padding.Top/2;
+                loc.X = (this.Size.Width - size.Width) / 2 - this.Padding.Left;
+                loc.Y = (this.Size.Height - size.Height) / 2 - this.Padding.Top/2;
                 this.labelNortice.Location = loc;
             }
             // Repaints right away so the frame lines follow the new client size.

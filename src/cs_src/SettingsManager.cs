@@ -262,15 +262,15 @@ namespace LiveBoard.cs_src
         {
             CvImgLib.PLUS_RESULTDITECT rdSetting = new CvImgLib.PLUS_RESULTDITECT
             {
-                tl_x = (int)getIntValue("POINT_TL_X", 0, 0),
-                tl_y = (int)getIntValue("POINT_TL_Y", 0, 0),
-                tr_x = (int)getIntValue("POINT_TR_X", 0, 0),
-                tr_y = (int)getIntValue("POINT_TR_Y", 0, 0),
-                bl_x = (int)getIntValue("POINT_BL_X", 0, 0),
-                bl_y = (int)getIntValue("POINT_BL_Y", 0, 0),
-                br_x = (int)getIntValue("POINT_BR_X", 0, 0),
-                br_y = (int)getIntValue("POINT_BR_Y", 0, 0),
-                type = (int)getIntValue("BOARD_TYPE", 0, 0)
+                tl_x = getIntValue("POINT_TL_X", 0, 0),
+                tl_y = getIntValue("POINT_TL_Y", 0, 0),
+                tr_x = getIntValue("POINT_TR_X", 0, 0),
+                tr_y = getIntValue("POINT_TR_Y", 0, 0),
+                bl_x = getIntValue("POINT_BL_X", 0, 0),
+                bl_y = getIntValue("POINT_BL_Y", 0, 0),
+                br_x = getIntValue("POINT_BR_X", 0, 0),
+                br_y = getIntValue("POINT_BR_Y", 0, 0),
+                type = getIntValue("BOARD_TYPE", 0, 0)
             };
             return rdSetting;
         }
