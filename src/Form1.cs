@@ -510,7 +510,7 @@ namespace LiveBoard
 
                 case "btn_Parallel":    //カメラをピクチャボックスに追加
                     btn_Parallel.BackgroundImage = Resources.img_parallel_down;
-    break;
+                    break;
 
                 case "btn_Viewex": //拡大
                     btn_Viewex.BackgroundImage = Resources.img_view_expantion_down;
@@ -1042,7 +1042,7 @@ namespace LiveBoard
                                 else
                                 {
                                     timer1.Enabled = true;
-                                    return ;
+                                    return;
                                 }
                             }
                         }
@@ -1568,13 +1568,13 @@ namespace LiveBoard
 
         private void ButtonIconRefresh()
         {
-                btn_Cal.BackgroundImage = Resources.img_caribration;
-                btn_Panorama.BackgroundImage = Resources.img_panorama;
-                btn_Parallel.BackgroundImage = Resources.img_parallel;
-                btn_Viewex.BackgroundImage = Resources.img_view_expantion;
-                btn_Del.BackgroundImage = Resources.img_delete;
-                btn_Save.BackgroundImage = Resources.img_save;
-                btn_Setting.BackgroundImage = Resources.img_setting;
+            btn_Cal.BackgroundImage = Resources.img_caribration;
+            btn_Panorama.BackgroundImage = Resources.img_panorama;
+            btn_Parallel.BackgroundImage = Resources.img_parallel;
+            btn_Viewex.BackgroundImage = Resources.img_view_expantion;
+            btn_Del.BackgroundImage = Resources.img_delete;
+            btn_Save.BackgroundImage = Resources.img_save;
+            btn_Setting.BackgroundImage = Resources.img_setting;
         }
 
         private System.ComponentModel.IContainer components;
